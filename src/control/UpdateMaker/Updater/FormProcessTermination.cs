@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace Updater
+{
+    public partial class FormProcessTermination : Form
+    {
+        public FormProcessTermination()
+        {
+            InitializeComponent();
+        }
+    }
+}
