@@ -504,6 +504,7 @@ namespace Updater
                     buttonUpdatingProcess.Enabled = false;
 
                     installToolStripMenuItem.Enabled = false;
+                    manualChoosingToolStripMenuItem.Enabled = false;
                     break;
                 case UpdatingControlsState.ReadyToUpdate :
                     panelDownloadProgress.Visible = false;
@@ -514,6 +515,7 @@ namespace Updater
                     buttonUpdatingProcess.Enabled = true;
 
                     installToolStripMenuItem.Enabled = true;
+                    manualChoosingToolStripMenuItem.Enabled = true;
                     break;
                 case UpdatingControlsState.ProcessSupportsCancellation :
                     panelDownloadProgress.Visible = true;
@@ -524,6 +526,7 @@ namespace Updater
                     buttonUpdatingProcess.Enabled = true;
 
                     installToolStripMenuItem.Enabled = false;
+                    manualChoosingToolStripMenuItem.Enabled = false;
                     break;
                 case UpdatingControlsState.ProcessWithoutCancellation:
                     panelDownloadProgress.Visible = true;
@@ -532,6 +535,7 @@ namespace Updater
                     buttonUpdatingProcess.Enabled = false;
 
                     installToolStripMenuItem.Enabled = false;
+                    manualChoosingToolStripMenuItem.Enabled = false;
                     break;
                 default:
                     break;
