@@ -175,7 +175,7 @@ namespace Updater
         {
             LoadUpdater();
             if(StartMinimized && !UpdateAvailable)
-                Close();
+                BeginInvoke(new MethodInvoker(Close));
         }
 
         private void LoadUpdater()
@@ -1146,6 +1146,11 @@ namespace Updater
             //Description 
             if(null != assemblyXmlNode.Attributes["Description"])
                 assemblyInfo.Description = assemblyXmlNode.Attributes["Description"].Value;
+
+            //Type
+            AssemblyType assemblyType;
+            if((null != assemblyXmlNode.Attributes["Type"]) && Enum.TryParse(assemblyXmlNode.Attributes["Type"].Value, out assemblyType))
+                assemblyInfo.Type = assemblyType;
 
             //UpdateList
             XmlNode updateDescriptionNode = assemblyXmlNode.SelectSingleNode("UpdateList");
