@@ -16,9 +16,9 @@ using Mono.WebBrowser.DOM;
 namespace Mono.WebKit
 {
     /// <summary>
-    /// Движок страницы элемента WebBrowser
+    /// Движок страницы элемента WebBrowser и его навигация (WinForms вызывает Reload при смене Enabled)
     /// </summary>
-    public class WebBrowser : IWebBrowser
+    public class WebBrowser : IWebBrowser, INavigation
     {
         private Document document;
         private TextBox textBox;
@@ -59,6 +59,7 @@ namespace Mono.WebKit
         }
 
         public IDocument Document { get { return document; } }
+        public INavigation Navigation { get { return this; } }
         public bool Initialized { get { return true; } }
         public event NodeEventHandler KeyDown;
         public event NodeEventHandler KeyPress;
@@ -83,7 +84,6 @@ namespace Mono.WebKit
         public event LoadFinishedEventHandler LoadFinished;
         public IWindow Window { get { return null; } }
         public bool Offline { get { return false; } set { } }
-        public INavigation Navigation { get { return null; } }
         public void Shutdown() { }
         public void FocusIn(FocusOption focus) { }
         public void FocusOut() { }
@@ -94,6 +94,21 @@ namespace Mono.WebKit
         public void Render(string html) { }
         public void Render(string html, string uri, string contentType) { }
         public void ExecuteScript(string script) { }
+
+        // страница задана текстом: перезагружать и переходить некуда
+        public bool CanGoBack { get { return false; } }
+        public bool CanGoForward { get { return false; } }
+        public int HistoryCount { get { return 0; } }
+        public bool Back() { return false; }
+        public bool Forward() { return false; }
+        public void Home() { }
+        public void Reload() { }
+        public void Reload(ReloadOption option) { }
+        public void Stop() { }
+        public void Go(int index) { }
+        public void Go(int index, bool relative) { }
+        public void Go(string url) { }
+        public void Go(string url, LoadFlags flags) { }
     }
 
     /// <summary>
