@@ -425,6 +425,8 @@ namespace Updater
             downloadingComponentCount = 0;
             downloadingComponentIndex = -1;
             downloadingComponentsSize = 0;
+            downloadingComponentIndexNatural = 0;
+            downloadedComponentsSize = 0;
 
             for(int i = 0; i < targetComponentList.Count; i++)
             {
@@ -1233,7 +1235,7 @@ namespace Updater
 
         private bool CollectComponentLists()
         {
-            targetComponentList = productInfo.Assemblies[targetVersion].ComponentList;
+            targetComponentList = new List<ComponentInfo>(productInfo.Assemblies[targetVersion].ComponentList);
             if(null == targetComponentList)
             {
                 Trace.WriteLine(string.Format("ERROR in CollectComponentLists: targetComponentList (version = {0}) is not initialized", targetVersion));
@@ -1347,7 +1349,7 @@ namespace Updater
             {
                 ComponentInfo localComponentInfo = new ComponentInfo(directoryList[i]);
                 localComponentInfo.Name = string.Format(@"{0}\", directoryList[i]);
-                localComponentInfo.RelativeName = localComponentInfo.Name.Replace(applicationPath, PROGRAM_PATH_ALIAS);
+                localComponentInfo.RelativeName = localComponentInfo.Name.Replace(applicationPath, PROGRAM_PATH_ALIAS).Replace('/', '\\');
                 currentComponentList.Add(localComponentInfo);
             }
 
@@ -1355,7 +1357,7 @@ namespace Updater
             {
                 ComponentInfo localComponentInfo = new ComponentInfo(fileList[i]);
                 localComponentInfo.Name = fileList[i];
-                localComponentInfo.RelativeName = localComponentInfo.Name.Replace(applicationPath, PROGRAM_PATH_ALIAS);
+                localComponentInfo.RelativeName = localComponentInfo.Name.Replace(applicationPath, PROGRAM_PATH_ALIAS).Replace('/', '\\');
                 if(!string.Equals(localComponentInfo.Name, Application.ExecutablePath, StringComparison.OrdinalIgnoreCase))
                     localComponentInfo.Hash = CalculateHash(localComponentInfo.Name);
                 currentComponentList.Add(localComponentInfo);
@@ -1372,7 +1374,7 @@ namespace Updater
             {
                 ComponentInfo localComponentInfo = new ComponentInfo(directoryList[i]);
                 localComponentInfo.Name = string.Format(@"{0}\", directoryList[i]);
-                localComponentInfo.RelativeName = localComponentInfo.Name.Replace(userPath, USER_PATH_ALIAS);
+                localComponentInfo.RelativeName = localComponentInfo.Name.Replace(userPath, USER_PATH_ALIAS).Replace('/', '\\');
                 currentComponentList.Add(localComponentInfo);
             }
 
@@ -1380,7 +1382,7 @@ namespace Updater
             {
                 ComponentInfo localComponentInfo = new ComponentInfo(fileList[i]);
                 localComponentInfo.Name = fileList[i];
-                localComponentInfo.RelativeName = localComponentInfo.Name.Replace(userPath, USER_PATH_ALIAS);
+                localComponentInfo.RelativeName = localComponentInfo.Name.Replace(userPath, USER_PATH_ALIAS).Replace('/', '\\');
                 if(!string.Equals(localComponentInfo.Name, Application.ExecutablePath, StringComparison.OrdinalIgnoreCase))
                     localComponentInfo.Hash = CalculateHash(localComponentInfo.Name);
                 currentComponentList.Add(localComponentInfo);
