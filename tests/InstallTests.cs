@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -186,11 +187,20 @@ namespace Updater.Tests
         [Fact]
         public void VersionChosenByHandIsInstalledEvenWhenOlder()
         {
-            using (var sandbox = new Sandbox("1.1.0.0", "1.2.0.0"))
+            using (var sandbox = new Sandbox("1.1.0.0"))
             {
+                // список обновлений, сохранённый прошлой загрузкой рядом с Updater.exe
+                using (var packed = new GZipStream(File.OpenRead(Path.Combine(sandbox.Www, "Updater", "UpdateList.xml.gz")), CompressionMode.Decompress))
+                using (var kept = File.Create(Path.Combine(sandbox.Product, "Updater", "UpdateList.xml")))
+                {
+                    packed.CopyTo(kept);
+                }
+
                 Sandbox.RunUI(() =>
                 {
-                    var form = Open(AssemblyType.Release | AssemblyType.Test);
+                    var form = new FormUpdater { AssemblyVisible = AssemblyType.Release };
+                    form.Show();
+                    Assert.Contains("не требует обновления", Sandbox.Page(form));
                     Sandbox.OnDialog<FormAssemblyVersionChoice>(dialog =>
                     {
                         Sandbox.Get<ListView>(dialog, "listViewAssemblies").Items.Cast<ListViewItem>().Single(item => "1.0.0.0" == item.Text).Selected = true;

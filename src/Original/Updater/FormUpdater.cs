@@ -225,6 +225,7 @@ namespace Updater
             {
                 Trace.WriteLine("INFO in LoadUpdater: targetVersion is equal or older than currentVersion");
                 ExposeMessage("Текущая версия продукта не требует обновления", string.Format("В настоящее время на сервере www.tornero.example нет обновлений продукта '{0}' для версии {1}", productType, currentVersion), Color.Green);
+                manualChoosingToolStripMenuItem.Enabled = true;
                 return;
             }
             UpdateAvailable = true;
