@@ -44,7 +44,7 @@ namespace Updater.Tests
                 Assert.Equal(new Version("1.0.0.0"), AssemblyVersion.TargetVersion);
 
                 dialog.ProductInformation = null;
-                Assert.Equal(0, list.Items.Count);
+                Assert.Empty(list.Items);
                 Assert.False(Sandbox.Get<Button>(dialog, "buttonOK").Enabled);
                 dialog.Dispose();
             });

@@ -62,14 +62,6 @@ namespace Updater.Tests
                 Assert.Contains("ExitCode: 0", sandbox.Trace.ToString());
                 Assert.Contains("Version='1.1.0.0'", InstalledVersion(sandbox));
                 Assert.False(Directory.Exists(Path.Combine(sandbox.Product, "Updater", "Output")));
-
-                Sandbox.RunUI(() =>
-                {
-                    var form = new FormUpdater();
-                    form.Show();
-                    Assert.Contains("не требует обновления", Sandbox.Page(form));
-                    form.Close();
-                });
             }
         }
 

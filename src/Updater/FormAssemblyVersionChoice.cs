@@ -57,11 +57,6 @@ namespace Updater
 
         private void buttonOK_Click(object sender, EventArgs e)
         {
-            if (0 == listViewAssemblies.SelectedItems.Count)
-            {
-                return;
-            }
-
             AssemblyVersion.TargetVersion = (Version)listViewAssemblies.SelectedItems[0].Tag;
             this.DialogResult = DialogResult.OK;
         }
