@@ -73,6 +73,7 @@ namespace Updater.Tests
             using (var sandbox = new Sandbox())
             {
                 string archive = Path.Combine(sandbox.Www, "1.1.0.0", "Program", "Bin", "Changed.exe.gz");
+                byte[] right = File.ReadAllBytes(archive);
                 if ("bad archive" == fault)
                 {
                     File.WriteAllBytes(archive, new byte[] { 0x1F, 0x8B, 8, 0 });
@@ -87,12 +88,18 @@ namespace Updater.Tests
                     var form = Open();
                     Assert.Contains("Обновление не выполнено", Click(form));
                     Assert.True(Install(form).Enabled);
+                    Assert.Equal("1.0", sandbox.Read("Bin/Changed.exe"));
+                    Assert.Equal("old", sandbox.Read("Bin/Removed.dll"));
+                    Assert.Null(sandbox.Read("Bin/Added.dll"));
+                    Assert.Contains("Version='1.0.0.0'", InstalledVersion(sandbox));
+
+                    // повтор в том же окне с верным архивом
+                    File.WriteAllBytes(archive, right);
+                    Assert.Contains("Обновление выполнено успешно", Click(form));
                     form.Close();
                 });
-                Assert.Equal("1.0", sandbox.Read("Bin/Changed.exe"));
-                Assert.Equal("old", sandbox.Read("Bin/Removed.dll"));
-                Assert.Null(sandbox.Read("Bin/Added.dll"));
-                Assert.Contains("Version='1.0.0.0'", InstalledVersion(sandbox));
+                Assert.Equal("1.1", sandbox.Read("Bin/Changed.exe"));
+                Assert.Contains("Version='1.1.0.0'", InstalledVersion(sandbox));
             }
         }
 

@@ -667,6 +667,7 @@ namespace Updater
             if(!foundAny)
             {
                 processInstallation = false;
+                webClient.DownloadFileCompleted -= new AsyncCompletedEventHandler(webClient_DownloadComponentCompleted);
 
                 if(!InstallComponents(currentComponentList, targetComponentList, string.Format(@"{0}\Output", Application.StartupPath)))
                 {
