@@ -83,6 +83,7 @@ namespace Updater
         /// <param name="description"></param>
         public AssemblyInfo(string description)
         {
+            this.Description = description;
             this.UpdateList = new List<UpdateInfo>();
             this.ComponentList = new List<ComponentInfo>();
         }
@@ -334,7 +335,7 @@ namespace Updater
 
             if (null == currentVersion || currentVersion < AssemblyList[0].AssemblyVersion)
             {
-                componentInfoList = AssemblyList[0].ComponentList;
+                componentInfoList = AssemblyList[0].ComponentList.ConvertAll(component => component.Clone());
                 foreach (var component in componentInfoList)
                 {
                     if (component.Status != ComponentStatus.Added)//при первой установке все компоненты должны быть признаны "не опознанными"
@@ -367,7 +368,7 @@ namespace Updater
                         {
                             if (ComponentStatus.Added == component.Status)
                             {
-                                componentInfoList.Add(component);
+                                componentInfoList.Add(component.Clone());
                             }
                             else
                             {
@@ -427,7 +428,7 @@ namespace Updater
                 return null;
             }
 
-            componentInfoList = AssemblyList[currentAssemblyIndex + 1].ComponentList;
+            componentInfoList = AssemblyList[currentAssemblyIndex + 1].ComponentList.ConvertAll(component => component.Clone());
 
             for (int productIndex = currentAssemblyIndex + 2; productIndex < AssemblyList.Count; productIndex++)
             {
@@ -450,7 +451,7 @@ namespace Updater
                             ComponentStatus.Modified == component.Status ||
                             ComponentStatus.Removed == component.Status)
                         {
-                            componentInfoList.Add(component);
+                            componentInfoList.Add(component.Clone());
                         }
                         else
                         {

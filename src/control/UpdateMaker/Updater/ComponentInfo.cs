@@ -93,6 +93,14 @@ namespace Updater
             this.Name = name;
         }
 
+        /// <summary>
+        /// Копия компонента (изменения копии не затрагивают исходный компонент)
+        /// </summary>
+        public ComponentInfo Clone()
+        {
+            return (ComponentInfo)this.MemberwiseClone();
+        }
+
         // Указывает, что информация о компоненте была собрана методом CollectInformation
         public bool InfoCollected
         {
