@@ -58,15 +58,20 @@ namespace Updater.Tests
                 string tool = Path.Combine(sandbox.Product, "Bin", "Tool.exe");
                 File.Copy("/bin/sleep", tool);
                 Process holder = Process.Start(tool, "600");
+                Process gone = Process.Start(tool, "600");
                 try
                 {
                     Sandbox.RunUI(() =>
                     {
                         var dialog = new FormProcessTermination { ComponentList = new List<string> { tool } };
                         Assert.True(dialog.GetOwnerProcessList());
-                        Assert.Equal(holder.Id, Assert.Single(dialog.ProcessList).Id);
+                        Assert.Equal(new[] { holder.Id, gone.Id }.OrderBy(id => id), dialog.ProcessList.Select(p => p.Id).OrderBy(id => id));
 
+                        // процесс, завершившийся до показа диалога, в списке не показывается
+                        gone.Kill();
+                        gone.WaitForExit();
                         dialog.Show();
+                        Assert.Equal(1, Sandbox.Get<ListView>(dialog, "listViewProcesses").Items.Count);
                         dialog.TimeoutCounter = 1;
                         Sandbox.WaitFor(() => DialogResult.OK == dialog.DialogResult);
                         dialog.Close();
@@ -75,9 +80,9 @@ namespace Updater.Tests
                 }
                 finally
                 {
-                    if (!holder.HasExited)
+                    foreach (Process process in new[] { holder, gone }.Where(p => !p.HasExited))
                     {
-                        holder.Kill();
+                        process.Kill();
                     }
                 }
             }

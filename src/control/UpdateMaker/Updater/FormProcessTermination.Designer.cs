@@ -180,6 +180,7 @@ namespace Updater
             }
             else
             {
+                ProcessList.ForEach(p => p.Dispose());
                 ProcessList.Clear();
             }
 
@@ -215,7 +216,7 @@ namespace Updater
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(String.Format("Сбой при попытке получения списка модулей процесса {0}:\r\n{1}", proc.MainModule, ex.Message));
+                    MessageBox.Show(String.Format("Сбой при попытке получения списка модулей процесса {0}:\r\n{1}", proc.Id, ex.Message));
                     state = false;
                     break;
                 }
@@ -236,7 +237,7 @@ namespace Updater
                     for (int i = 0; i < ComponentList.Count; i++)
                     {
                         // имя модуля процесса является именем одного из компонентов из списка
-                        if (module.FileName == ComponentList[i])
+                        if (String.Equals(module.FileName, ComponentList[i], StringComparison.OrdinalIgnoreCase))
                         {
                             ownerProcess = true;
                             break;
@@ -248,6 +249,15 @@ namespace Updater
                         ProcessList.Add(proc);
                         break;
                     }
+                }
+            }
+
+            // процессы, не попавшие в список, больше не нужны
+            foreach (Process proc in processes)
+            {
+                if (!ProcessList.Contains(proc))
+                {
+                    proc.Dispose();
                 }
             }
 
@@ -323,7 +333,14 @@ namespace Updater
 
             foreach (Process p in processes)
             {
-                listViewProcesses.Items.Add(String.Format("{0} ({1})", p.ProcessName, p.MainModule.FileName), 0);
+                try
+                {
+                    listViewProcesses.Items.Add(String.Format("{0} ({1})", p.ProcessName, p.MainModule.FileName), 0);
+                }
+                catch (Exception)
+                {
+                    // процесс уже завершился или его модуль недоступен
+                }
             }
         }
 
@@ -427,6 +444,7 @@ namespace Updater
             if (!GetOwnerProcessList())
             {
                 this.DialogResult = DialogResult.Abort;
+                return;
             }
 
             if (0 < ProcessList.Count)
