@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -68,6 +69,23 @@ namespace Updater.Tests
             {
                 File.Delete(Path.Combine(sandbox.Www, "Updater", "UpdateInfo.xml"));
                 Assert.Contains("Информация о доступных обновлениях продукта 'Пакет TorneRo' не получена", Start(form => 0 < Sandbox.Page(form).Length));
+            }
+            using (var sandbox = new Sandbox())
+            {
+                // загруженный список, MD5 которого не совпадает с UpdateListHash, не принимается
+                string packed = Path.Combine(sandbox.Www, "Updater", "UpdateList.xml.gz");
+                var list = new MemoryStream();
+                using (var gzip = new GZipStream(File.OpenRead(packed), CompressionMode.Decompress))
+                {
+                    gzip.CopyTo(list);
+                }
+                using (var gzip = new GZipStream(File.Create(packed), CompressionMode.Compress))
+                {
+                    list.WriteTo(gzip);
+                    gzip.WriteByte((byte)' ');
+                }
+                string page = Start(form => InstallEnabled(form) || Sandbox.Page(form).Contains("Сбой"));
+                Assert.Contains("Загрузка списка доступных обновлений с сервера tornero завершилась с ошибкой", page);
             }
         }
 

@@ -103,6 +103,7 @@ namespace Updater
             proc.WaitForExit();
 
             Trace.WriteLine(string.Format("INFO in ExecuteCmd:\r\n command: '{0}'\r\n ExitCode: {1}", cmd, proc.ExitCode));
+            proc.Dispose();
         }
 
         private void InitializeUpdater()
@@ -318,7 +319,7 @@ namespace Updater
         {
             Trace.Flush();
             if(null != memoryStream)
-                File.WriteAllBytes("Log.txt", memoryStream.GetBuffer());
+                File.WriteAllBytes("Log.txt", memoryStream.ToArray());
 
             if((null != webClient) && (webClient.IsBusy))
                 webClient.CancelAsync();
@@ -342,14 +343,16 @@ namespace Updater
             { reply = ping.Send("www.tornero.example"); }
             catch(PingException e)
             {
-                Trace.WriteLine("ERROR in CheckNetworkConnection: ping exception\r\n{0}", e.Message);
+                Trace.WriteLine(string.Format("ERROR in CheckNetworkConnection: ping exception\r\n{0}", e.Message));
                 return false;
             }
             catch(Exception e)
             {
-                Trace.WriteLine("ERROR in CheckNetworkConnection: exception\r\n{0}", e.Message);
+                Trace.WriteLine(string.Format("ERROR in CheckNetworkConnection: exception\r\n{0}", e.Message));
                 return true;
             }
+            finally
+            { ping.Dispose(); }
 
             return (IPStatus.Success == reply.Status);
         }
@@ -604,6 +607,14 @@ namespace Updater
                 }
                 if(!updateListReady)
                     return;
+
+                string updateListHash = CalculateHash(updateListName);
+                if(updateListHash != updateDescriptor.UpdateListHash)
+                {
+                    Trace.WriteLine(string.Format("ERROR in webClient_DownloadUpdateListCompleted: hash of update list '{0}' is '{1}' and is not equal '{2}'", updateListName, updateListHash, updateDescriptor.UpdateListHash));
+                    ExposeErrorMessage("Сбой при проверке наличия обновлений", "Загрузка списка доступных обновлений с сервера tornero завершилась с ошибкой");
+                    return;
+                }
 
                 productInfo = GetProductInfo(updateListName, productType);
                 if(null == productInfo)
@@ -1080,7 +1091,7 @@ namespace Updater
                         if((null != node.Attributes["Version"]) && (null != node.Attributes["Location"]))
                         {
                             AssemblyInfo assemblyInfo = GetAssemblyInfoFromXmlNode(node);
-                            if((currentVersion == assemblyInfo.AssemblyVersion) || (AssemblyVisible.HasFlag(assemblyInfo.Type)))
+                            if((null != assemblyInfo) && ((currentVersion == assemblyInfo.AssemblyVersion) || (AssemblyVisible.HasFlag(assemblyInfo.Type))))
                             {
                                 assemblyInfo.ProductType = localProductInfo.Type;
                                 if(latestAssemblyVersion < assemblyInfo.AssemblyVersion)
