@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -73,17 +72,8 @@ namespace Updater.Tests
             using (var sandbox = new Sandbox())
             {
                 // загруженный список, MD5 которого не совпадает с UpdateListHash, не принимается
-                string packed = Path.Combine(sandbox.Www, "Updater", "UpdateList.xml.gz");
-                var list = new MemoryStream();
-                using (var gzip = new GZipStream(File.OpenRead(packed), CompressionMode.Decompress))
-                {
-                    gzip.CopyTo(list);
-                }
-                using (var gzip = new GZipStream(File.Create(packed), CompressionMode.Compress))
-                {
-                    list.WriteTo(gzip);
-                    gzip.WriteByte((byte)' ');
-                }
+                string info = Path.Combine(sandbox.Www, "Updater", "UpdateInfo.xml");
+                File.WriteAllText(info, File.ReadAllText(info).Replace("UpdateListHash=\"", "UpdateListHash=\"0"));
                 string page = Start(form => InstallEnabled(form) || Sandbox.Page(form).Contains("Сбой"));
                 Assert.Contains("Загрузка списка доступных обновлений с сервера tornero завершилась с ошибкой", page);
             }

@@ -54,15 +54,13 @@ namespace Updater.Tests
         [Fact]
         public void GetComponentListMergesTheHistory()
         {
-            Assert.Equal("A:Modified:a2 C:Added:c1", Names(History().GetComponentList(null)));
-            // от версии 1.0: изменения сборок 1.1 и 1.2, удалённый компонент остаётся с состоянием Removed
-            Assert.Equal("A:Modified:a2 C:Added:c1 B:Removed:", Names(History().GetComponentList(new Version("1.0"))));
-            Assert.Empty(History().GetComponentList(new Version("1.2")));
-
-            // сборки коллекции остаются прежними: повторные вызовы дают те же списки
             var history = History();
             Assert.Equal("A:Modified:a2 C:Added:c1", Names(history.GetComponentList(null)));
+            // от версии 1.0: изменения сборок 1.1 и 1.2, удалённый компонент остаётся с состоянием Removed
             Assert.Equal("A:Modified:a2 C:Added:c1 B:Removed:", Names(history.GetComponentList(new Version("1.0"))));
+            Assert.Empty(history.GetComponentList(new Version("1.2")));
+
+            // сборки коллекции остаются прежними: повторный вызов даёт тот же список
             Assert.Equal("A:Modified:a2 C:Added:c1", Names(history.GetComponentList(null)));
             Assert.Equal("A:Added:a1 B:Added:b1", Names(history.AssemblyList[0].ComponentList));
             Assert.Equal("A:Modified:a2 C:Added:c1", Names(history.AssemblyList[1].ComponentList));
