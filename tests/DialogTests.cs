@@ -77,6 +77,16 @@ namespace Updater.Tests
                         dialog.Close();
                     });
                     Assert.True(holder.WaitForExit(5000));
+
+                    // владельцы завершились сами к концу отсчёта: диалог закрывается с OK
+                    Sandbox.RunUI(() =>
+                    {
+                        var dialog = new FormProcessTermination { ComponentList = new List<string> { tool } };
+                        dialog.Show();
+                        dialog.TimeoutCounter = 0;
+                        Sandbox.WaitFor(() => DialogResult.OK == dialog.DialogResult);
+                        dialog.Close();
+                    });
                 }
                 finally
                 {

@@ -456,6 +456,11 @@ namespace Updater
                 }
                 this.DialogResult = DialogResult.Abort;
             }
+            else
+            {
+                // процессы завершились сами к концу отсчёта
+                this.DialogResult = DialogResult.OK;
+            }
         }
 
         private void FormProcessTermination_Shown(object sender, EventArgs e)
