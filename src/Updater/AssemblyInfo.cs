@@ -344,14 +344,14 @@ namespace Updater
                     }
                 }
 
-                for (int productIndex = 1; productIndex < AssemblyList.Count; productIndex++)
+                for (int assemblyIndex = 1; assemblyIndex < AssemblyList.Count; assemblyIndex++)
                 {
-                    if (AssemblyList[productIndex].AssemblyVersion <= AssemblyList[productIndex - 1].AssemblyVersion)
+                    if (AssemblyList[assemblyIndex].AssemblyVersion <= AssemblyList[assemblyIndex - 1].AssemblyVersion)
                     {
                         return null;
                     }
 
-                    foreach (var component in AssemblyList[productIndex].ComponentList)
+                    foreach (var component in AssemblyList[assemblyIndex].ComponentList)
                     {
                         int componentIndex = -1;
 
@@ -430,9 +430,9 @@ namespace Updater
 
             componentInfoList = AssemblyList[currentAssemblyIndex + 1].ComponentList.ConvertAll(component => component.Clone());
 
-            for (int productIndex = currentAssemblyIndex + 2; productIndex < AssemblyList.Count; productIndex++)
+            for (int assemblyIndex = currentAssemblyIndex + 2; assemblyIndex < AssemblyList.Count; assemblyIndex++)
             {
-                foreach (var component in AssemblyList[productIndex].ComponentList)
+                foreach (var component in AssemblyList[assemblyIndex].ComponentList)
                 {
                     int componentIndex = -1;
 

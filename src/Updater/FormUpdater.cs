@@ -29,7 +29,7 @@ namespace Updater
         const string PROGRAM_PATH_ALIAS = @"Program";
         const string DISCO_FOLDER       = @"DiSco";
         const string UPDATER_FOLDER     = @"Updater";
-        const string VERDION_INFO_FILE  = @"VersionInfo.xml";
+        const string VERSION_INFO_FILE  = @"VersionInfo.xml";
 
         const string updateDescriptorURL = @"http://www.tornero.example/downloads/Updater/UpdateInfo.xml";
 
@@ -861,7 +861,7 @@ namespace Updater
                 return null;
             }
 
-            versionInfoPath = string.Format(@"{0}\{1}\{2}\{3}", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DISCO_FOLDER, UPDATER_FOLDER, VERDION_INFO_FILE);
+            versionInfoPath = string.Format(@"{0}\{1}\{2}\{3}", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DISCO_FOLDER, UPDATER_FOLDER, VERSION_INFO_FILE);
             if(!File.Exists(versionInfoPath))
             {
                 Trace.WriteLine(string.Format("ERROR in GetProductCurrentVersion: file '{0}' does not exists", versionInfoPath));
@@ -2007,8 +2007,8 @@ namespace Updater
                 compressedStream.Position = compressedStream.Length - 4;
                 compressedStream.Read(quartet, 0, 4);
                 compressedStream.Position = 0;
-                int to = BitConverter.ToInt32(quartet, 0);
-                byte[] decompressedBytes = new byte[to + 100];
+                int decompressedLength = BitConverter.ToInt32(quartet, 0);
+                byte[] decompressedBytes = new byte[decompressedLength + 100];
                 int decompressedTotal = 0;
                 int decompressedLocal = 0;
                 while(true)
