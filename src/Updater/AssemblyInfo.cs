@@ -164,7 +164,7 @@ namespace Updater
             for (int thisIndex = 0; thisIndex < this.ComponentList.Count; thisIndex++)
                 for (int compIndex = 0; compIndex < ComparisonAssembly.ComponentList.Count; compIndex++)
                 {
-                    if ((ComparisonAssembly.ComponentList[compIndex].RelativeName == this.ComponentList[thisIndex].RelativeName))
+                    if (ComparisonAssembly.ComponentList[compIndex].RelativeName == this.ComponentList[thisIndex].RelativeName)
                     {
                         if (ComparisonAssembly.ComponentList[compIndex].Hash == this.ComponentList[thisIndex].Hash)
                         {

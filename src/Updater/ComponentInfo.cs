@@ -147,7 +147,6 @@ namespace Updater
                 {
                     if (this.FileInformation != null)
                     {
-                        details = String.Format("{0}Length:\t{1} bytes\r\nLastWriteTime:\t{2}", details, this.FileInformation.Length, this.FileInformation.LastWriteTime);
                         details = String.Format("Name: {0}\r\nLenght: {1}\r\nLastWriteTime: {2}",
                             this.FileInformation.Name,
                             this.FileInformation.Length,
@@ -195,7 +194,7 @@ namespace Updater
                 }
                 else
                 {
-                    details = String.Format("Информация о модуле не получена");
+                    details = "Информация о модуле не получена";
                 }
 
                 return details;

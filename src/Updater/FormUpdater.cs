@@ -168,8 +168,6 @@ namespace Updater
 
             webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(webClient_DownloadProgressChanged);
             webClient.Encoding = System.Text.Encoding.UTF8;
-
-            var args = Environment.GetCommandLineArgs();
         }
 
         private void FormUpdater_Load(object sender, EventArgs e)
@@ -2010,7 +2008,6 @@ namespace Updater
                 int decompressedLength = BitConverter.ToInt32(quartet, 0);
                 byte[] decompressedBytes = new byte[decompressedLength + 100];
                 int decompressedTotal = 0;
-                int decompressedLocal = 0;
                 while(true)
                 {
                     int current = decompressingStream.Read(decompressedBytes, decompressedTotal, 100);
@@ -2018,7 +2015,6 @@ namespace Updater
                         break;
                     
                     decompressedTotal += current;
-                    decompressedLocal += current;
                 }
 
                 if(!Directory.Exists(Path.GetDirectoryName(decompressedComponentName)))
@@ -2027,7 +2023,7 @@ namespace Updater
                     File.Delete(decompressedComponentName);
 
                 decompressedStream = new FileStream(decompressedComponentName, FileMode.Create);
-                decompressedStream.Write(decompressedBytes, 0, decompressedLocal);
+                decompressedStream.Write(decompressedBytes, 0, decompressedTotal);
             }
             catch(Exception e)
             {

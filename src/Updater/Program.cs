@@ -25,7 +25,7 @@ namespace Updater
 
             string[] args = Environment.GetCommandLineArgs();
 
-            if ((1 >= args.Count()))
+            if (1 >= args.Count())
             {
                 updaterForm.AssemblyVisible = AssemblyType.Release;
             }
